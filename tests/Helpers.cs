@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using ArkServerConfig;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
@@ -42,10 +43,7 @@ namespace ArkTests
             generator.SetNotAfter(DateTime.UtcNow.Date.AddYears(1));
             generator.SetPublicKey(keys.Public);
             var cert = new X509Certificate2(generator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keys.Private)).GetEncoded());
-            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(cert);
-            store.Close();
+            Utils.AddCertToStore(cert, StoreName.My, StoreLocation.LocalMachine);
             return cert;
         }
 

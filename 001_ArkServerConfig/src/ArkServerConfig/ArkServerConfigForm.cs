@@ -73,20 +73,22 @@ namespace ArkServerConfig
 
         private void RefreshStatus()
         {
-            lblCertName.Text = CertName;
+            string name = CertName;
+            int port = Port;
+            lblCertName.Text = name;
             bool isValid;
-            if (AcmeManager.HasCertificate(CertName, out isValid))
-                lblCertStatus.Text = (isValid ? "Valid" : "Expired") + " until " + AcmeManager.GetCertificateExpDate(CertName) + ", thumbprint " + AcmeManager.CertificateThumb(CertName);
+            if (AcmeManager.HasCertificate(name, out isValid))
+                lblCertStatus.Text = (isValid ? "Valid" : "Expired") + " until " + AcmeManager.GetCertificateExpDate(name) + ", thumbprint " + AcmeManager.CertificateThumb(name);
             else
                 lblCertStatus.Text = "No certificate";
 
-            if (AcmeManager.HasBind(Port))
+            if (AcmeManager.HasBind(port))
             {
-                string thumb = AcmeManager.GetCertBindThunb(Port);
-                lblBindStatus.Text = "Port " + Port + " bound to " + thumb + ", expires " + AcmeManager.GetCertificateExpiration(thumb);
+                string thumb = AcmeManager.GetCertBindThunb(port);
+                lblBindStatus.Text = "Port " + port + " bound to " + thumb + ", expires " + AcmeManager.GetCertificateExpiration(thumb);
             }
             else
-                lblBindStatus.Text = "Port " + Port + " not bound";
+                lblBindStatus.Text = "Port " + port + " not bound";
         }
 
         private void Log(string text)
