@@ -49,6 +49,8 @@ namespace ArkTests
         [Fact]
         public void MakeBind_BindsTheNamedCertificateAndDelBindRemovesIt()
         {
+            // The certificate a renewal replaced is listed first, as it was stored first.
+            var expired = Helpers.AddCertificate("CN=bindtest-fs.certportal.example", -1);
             var cert = Helpers.AddCertificate("CN=bindtest-fs.certportal.example");
             try
             {
@@ -66,6 +68,7 @@ namespace ArkTests
             {
                 AcmeManager.DelBind(8443, out _);
                 Helpers.RemoveCertificate(cert);
+                Helpers.RemoveCertificate(expired);
             }
         }
     }

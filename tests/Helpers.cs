@@ -28,9 +28,10 @@ namespace ArkTests
         }
 
         /// <summary>
-        /// Puts a self-signed certificate for the subject into LocalMachine\My, where AcmeManager and Utils look.
+        /// Puts a self-signed certificate for the subject into LocalMachine\My, where AcmeManager and Utils look;
+        /// it expires in the given number of years, or expired that long ago when the number is negative.
         /// </summary>
-        internal static X509Certificate2 AddCertificate(string subject)
+        internal static X509Certificate2 AddCertificate(string subject, int years = 1)
         {
             var keyPairGenerator = new RsaKeyPairGenerator();
             keyPairGenerator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
@@ -39,8 +40,8 @@ namespace ArkTests
             generator.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
             generator.SetIssuerDN(new X509Name(subject));
             generator.SetSubjectDN(new X509Name(subject));
-            generator.SetNotBefore(DateTime.UtcNow.Date);
-            generator.SetNotAfter(DateTime.UtcNow.Date.AddYears(1));
+            generator.SetNotBefore(DateTime.UtcNow.Date.AddYears(years - 1));
+            generator.SetNotAfter(DateTime.UtcNow.Date.AddYears(years));
             generator.SetPublicKey(keys.Public);
             var cert = new X509Certificate2(generator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keys.Private)).GetEncoded());
             Utils.AddCertToStore(cert, StoreName.My, StoreLocation.LocalMachine);

@@ -63,7 +63,7 @@ namespace ArkUpdater
 
         public static void Fatal(string err)
         {
-            Log(err, LogLevel.ERROR);
+            Log(err, LogLevel.FATAL);
         }
 
 

@@ -160,7 +160,7 @@ namespace ArkUpdater
         static void DownloadFiles()
         {
             var file = folder + "release.zip";
-            var backup = Path.Combine(folder, DateTime.Now.ToString("yyyyMMddHHddss"));
+            var backup = Path.Combine(folder, DateTime.Now.ToString("yyyyMMddHHmmss"));
             if(!Directory.Exists(backup))
                 Directory.CreateDirectory(backup);
 

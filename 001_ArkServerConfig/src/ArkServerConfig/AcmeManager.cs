@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
@@ -111,8 +112,8 @@ namespace ArkServerConfig
             {
                 string filename = _root + ctx.Request.Url.AbsolutePath.Replace("/", "\\");
                 // A request is served only if its path holds no ".." or backslash and the resolved
-                // file lies strictly inside the challenge folder; other challenge paths get no
-                // body and the response is left open.
+                // file lies strictly inside the challenge folder; other challenge paths get the
+                // same answer as any other path.
                 if (!ctx.Request.Url.AbsolutePath.Contains("..") && !ctx.Request.Url.AbsolutePath.Contains("\\") && IsInChallengeFolder(filename))
                 {
                     HttpListenerResponse response = ctx.Response;
@@ -137,6 +138,8 @@ namespace ArkServerConfig
                             }
                     }
                 }
+                else
+                    SendResp(ctx, "Not found", false);
             }
             catch (Exception exc)
             {
@@ -210,7 +213,9 @@ namespace ArkServerConfig
                         // the error.
                         Thread.Sleep(sleep);
 
-                        string outPutStr = sortOutput.ToString();
+                        string outPutStr;
+                        lock (sortOutput)
+                            outPutStr = sortOutput.ToString();
                         bgwACME.ReportProgress(50, "Received from leet's encrypt: " + outPutStr);
                         bgwACME.ReportProgress(60, "Copy file");
                         // Process:  $modifier$ production: Copy C:\Users\user\AppData\Local\Temp\cs16_w9agj16_.dll to C:\Program Files\IIS Express\.well-known\acme-challenge\75lugJDPNLav1CPI
@@ -262,7 +267,9 @@ namespace ArkServerConfig
 
                         bgwACME.ReportProgress(60, "Waiting for let's encrypt to validate port 80...");
                         Thread.Sleep(sleep);
-                        string ok = sortOutput.ToString();
+                        string ok;
+                        lock (sortOutput)
+                            ok = sortOutput.ToString();
                         bgwACME.ReportProgress(100, "Done: " + ok);
                         sw.Close();
 
@@ -300,7 +307,8 @@ namespace ArkServerConfig
         {
             // Collect the process output.
             if (!String.IsNullOrEmpty(outLine.Data))
-                sortOutput.Append(Environment.NewLine + outLine.Data);
+                lock (sortOutput)
+                    sortOutput.Append(Environment.NewLine + outLine.Data);
 
         }
 
@@ -317,11 +325,9 @@ namespace ArkServerConfig
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
             X509Certificate2Collection certificate = store.Certificates.Find(X509FindType.FindByThumbprint, name, false);
-            // When a match is found the method returns before closing the store; the same holds
-            // for the other lookups below.
+            store.Close();
             if (certificate.Count > 0)
                 return certificate[0].NotAfter.ToShortDateString();
-            store.Close();
             return "";
         }
 
@@ -331,14 +337,14 @@ namespace ArkServerConfig
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
             X509Certificate2Collection certificate = store.Certificates.Find(X509FindType.FindBySubjectName, name, false);
+            store.Close();
             if (certificate.Count > 0)
             {
-                // Valid means the first match has not yet passed its NotAfter date; NotAfter is
+                // Valid means the newest match has not yet passed its NotAfter date; NotAfter is
                 // local time and is compared against UTC.
-                isValid = certificate[0].NotAfter.CompareTo(DateTime.UtcNow) > 0;
+                isValid = Newest(certificate).NotAfter.CompareTo(DateTime.UtcNow) > 0;
                 return true;
             }
-            store.Close();
             return false;
         }
 
@@ -347,9 +353,9 @@ namespace ArkServerConfig
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
             X509Certificate2Collection certificate = store.Certificates.Find(X509FindType.FindBySubjectName, domain, false);
-            if (certificate.Count > 0)
-                return certificate[0].NotAfter;
             store.Close();
+            if (certificate.Count > 0)
+                return Newest(certificate).NotAfter;
             return DateTime.MinValue;
         }
 
@@ -358,10 +364,19 @@ namespace ArkServerConfig
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
             X509Certificate2Collection certificate = store.Certificates.Find(X509FindType.FindBySubjectName, name, false);
-            if (certificate.Count > 0)
-                return certificate[0];
             store.Close();
+            if (certificate.Count > 0)
+                return Newest(certificate);
             return null;
+        }
+
+        /// <summary>
+        /// A renewal leaves the old certificate in the store under the same name; the one that
+        /// expires last is the one to show and bind.
+        /// </summary>
+        private static X509Certificate2 Newest(X509Certificate2Collection certificates)
+        {
+            return certificates.Cast<X509Certificate2>().OrderBy(c => c.NotAfter).Last();
         }
 
         internal static bool HasBind(int port)
@@ -386,7 +401,7 @@ namespace ArkServerConfig
             store.Open(OpenFlags.ReadOnly);
             X509Certificate2Collection certificate = store.Certificates.Find(X509FindType.FindBySubjectName, name, false);
             if (certificate.Count > 0)
-                res = certificate[0].Thumbprint;
+                res = Newest(certificate).Thumbprint;
             store.Close();
             return res;
 

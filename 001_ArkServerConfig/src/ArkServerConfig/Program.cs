@@ -23,7 +23,8 @@ namespace ArkServerConfig
             }
 
             // Handlers are attached before any form exists, so any unhandled error ends the
-            // application instead of showing the default error dialog.
+            // application instead of showing the default error dialog; an error on the UI
+            // thread is shown first.
             Application.ThreadException += Application_ThreadException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             Application.EnableVisualStyles();
@@ -45,6 +46,7 @@ namespace ArkServerConfig
 
         static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
+            MessageBox.Show(e.Exception.Message);
             Application.Exit();
         }
     }

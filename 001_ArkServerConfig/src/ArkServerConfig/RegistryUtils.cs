@@ -31,7 +31,8 @@ namespace ArkServerConfig
             {
                 // If the RegistryKey exists I get its value
                 // or null is returned.
-                return (string)sk1.GetValue(KeyName.ToUpper());
+                using (sk1)
+                    return (string)sk1.GetValue(KeyName.ToUpper());
             }
         }
 
@@ -42,7 +43,8 @@ namespace ArkServerConfig
             RegistryKey sk1 = rk.CreateSubKey(subKey);
 
             // Save the value
-            sk1.SetValue(KeyName.ToUpper(), Value);
+            using (sk1)
+                sk1.SetValue(KeyName.ToUpper(), Value);
 
             // Always true; a failed write throws instead of returning false.
             return true;
@@ -63,7 +65,8 @@ namespace ArkServerConfig
                 {
                     // Unlike Read and Write, the name is not upper-cased here, and a missing value
                     // throws, which yields false.
-                    sk1.DeleteValue(KeyName);
+                    using (sk1)
+                        sk1.DeleteValue(KeyName);
                 }
                     
                 return true;

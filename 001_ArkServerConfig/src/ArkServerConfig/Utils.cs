@@ -239,7 +239,7 @@ namespace ArkServerConfig
                 AddCertToStore(CaCert, StoreName.Root, StoreLocation.LocalMachine);
                 /////////////2nd Step/////////// 
                 //  Create Server Certificate signed by CA
-                X509Certificate2 certificate = GenerateSelfSignedCertificate(CERT_NAME, CERT_NAME, CaPrivateKey);
+                X509Certificate2 certificate = GenerateSelfSignedCertificate(CERT_NAME, STORE_NAME, CaPrivateKey);
                                                                                                                   // Add SSL cert to the cert store.
                 AddCertToStore(certificate, StoreName.My, StoreLocation.LocalMachine);
                 /////////////3rd Step/////////// 
@@ -268,7 +268,6 @@ namespace ArkServerConfig
             var subjectDN = new X509Name(subjectName);
             var issuerDN = new X509Name(issuerName);
             // The issuer name must equal the CA's subject name for the chain to link up.
-            // CreateCert passes CERT_NAME here, not STORE_NAME.
             certificateGenerator.SetIssuerDN(issuerDN);
             certificateGenerator.SetSubjectDN(subjectDN);
 
@@ -351,7 +350,7 @@ namespace ArkServerConfig
         }
         /// <summary>
         /// Opens the chosen store read-write and adds the certificate. Any failure, such as missing
-        /// administrator rights, is swallowed.
+        /// administrator rights, is swallowed and gives false.
         /// </summary>
         public static bool AddCertToStore(X509Certificate2 cert, StoreName st, StoreLocation sl)
         {
@@ -362,6 +361,7 @@ namespace ArkServerConfig
                 store.Open(OpenFlags.ReadWrite);
                 store.Add(cert);
                 store.Close();
+                bRet = true;
             }
             catch
             {
@@ -375,7 +375,7 @@ namespace ArkServerConfig
             // Binds the certificate to port 443 on every IPv4 address. The triple braces produce a
             // literal "{...}" around APPID, which netsh expects for appid.
             string systemShutdown =
-                $"http add sslcert ipport=0.0.0.0:443 certhash={hash} appid={{{APPID}}} {hash}";
+                $"http add sslcert ipport=0.0.0.0:443 certhash={hash} appid={{{APPID}}}";
 
             ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", systemShutdown)
             {
