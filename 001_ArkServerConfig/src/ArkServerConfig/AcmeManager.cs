@@ -274,6 +274,7 @@ namespace ArkServerConfig
                         sw.Close();
 
                         process.WaitForExit();
+                        process.Close();
 
                         return outPutStr + " " + ok;
                     }

@@ -390,12 +390,13 @@ namespace ArkServerConfig
         }
         internal static X509Certificate2 GetCert()
         {
+            X509Store store = null;
             try
             {
                 // Looks in LocalMachine\My for the first certificate whose subject is exactly
                 // CERT_NAME. Returns null when the store is empty, nothing matches, or opening the
                 // store fails.
-                X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                 store.Open(OpenFlags.ReadOnly);
                 if (store.Certificates.Count > 0)
                 {
@@ -406,13 +407,17 @@ namespace ArkServerConfig
                             cert = c;
                             break;
                         }
-                    store.Close();
                     return cert;
                 }
 
             }
             catch
             {
+            }
+            finally
+            {
+                if (store != null)
+                    store.Close();
             }
             return null;
         }
