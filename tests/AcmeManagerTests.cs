@@ -57,7 +57,7 @@ namespace ArkTests
                 string err;
                 Assert.True(AcmeManager.MakeBind(8443, "bindtest-fs.certportal.example", out err), err);
                 Assert.True(AcmeManager.HasBind(8443));
-                Assert.Equal(cert.Thumbprint, AcmeManager.GetCertBindThunb(8443));
+                Assert.Equal(cert.Thumbprint, AcmeManager.GetCertBindThumb(8443));
                 Assert.True(AcmeManager.DelBind(8443, out err), err);
                 Assert.False(AcmeManager.HasBind(8443));
 

@@ -46,7 +46,7 @@ namespace ArkTests
             {
                 AcmeManager.DelBind(443, out _);
                 Utils.SetUpCert();
-                Assert.Equal(cert.Thumbprint, AcmeManager.GetCertBindThunb(443));
+                Assert.Equal(cert.Thumbprint, AcmeManager.GetCertBindThumb(443));
             }
             finally
             {

@@ -10,8 +10,8 @@ namespace ArkUpdater
 {
     class Program
     {
-        static string url = "http://updates.example/download/fm/version.txt";
-        static string durl = "http://updates.example/download/fm/winupd/Release.zip";
+        static string versionUrl = "http://updates.example/download/fm/version.txt";
+        static string downloadUrl = "http://updates.example/download/fm/winupd/Release.zip";
 
         static string service = "AccessFileServer";
         static string folder = AppDomain.CurrentDomain.BaseDirectory;
@@ -80,7 +80,7 @@ namespace ArkUpdater
         {
             var fileVer = FileVersionInfo.GetVersionInfo(path).ProductVersion;
             Log("Checking newer version than" + fileVer);
-            var version = RestApiRequest.WebRequestGET(url);
+            var version = RestApiRequest.WebRequestGET(versionUrl);
             var fileParts = fileVer.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
             var verParts = version.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
             var fileMajor = 0;
@@ -166,7 +166,7 @@ namespace ArkUpdater
 
             using (WebClient client = new WebClient())
             {
-                client.DownloadFile(durl, file);
+                client.DownloadFile(downloadUrl, file);
             }
 
             string[] filePaths = Directory.GetFiles(folder);

@@ -22,19 +22,19 @@ namespace ArkServerConfig
         internal const string rootDomain = ".certportal.example";
         public string error;
         private string _root = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        private static StringBuilder sortOutput;
+        private static StringBuilder acmeOutput;
         private const int sleep = 15000;
-        internal const string subDomainSubFix = "-fs";
+        internal const string subDomainSuffix = "-fs";
         private BackgroundWorker bgwACME;
 
         #region HTTPListener
         public AcmeManager(BackgroundWorker b)
         {
             bgwACME = b;
-            StartServiceListerner();
+            StartServiceListener();
         }
 
-        private void StartServiceListerner()
+        private void StartServiceListener()
         {
             try
             {
@@ -185,7 +185,7 @@ namespace ArkServerConfig
                         if (!IsSafeArgument(domain) || !IsSafeArgument(email))
                             return "Failed: invalid domain or email";
 
-                        sortOutput = new StringBuilder();
+                        acmeOutput = new StringBuilder();
 
                         Process process = new Process();
                         process.StartInfo.FileName = cmd;
@@ -194,10 +194,10 @@ namespace ArkServerConfig
                         // same name and the given port. A space or quote in domain or email would
                         // split or break this command line, which is why IsSafeArgument runs
                         // first.
-                        process.StartInfo.Arguments = "-d " + domain + AcmeManager.subDomainSubFix + AcmeManager.rootDomain + " -c manual-http-01 -a -l machine -m mailto:" + email + " -b '*:" + port + ":" + domain + AcmeManager.subDomainSubFix + AcmeManager.rootDomain + "' -p Test!23";
+                        process.StartInfo.Arguments = "-d " + domain + AcmeManager.subDomainSuffix + AcmeManager.rootDomain + " -c manual-http-01 -a -l machine -m mailto:" + email + " -b '*:" + port + ":" + domain + AcmeManager.subDomainSuffix + AcmeManager.rootDomain + "' -p Test!23";
                         process.StartInfo.UseShellExecute = false;
                         process.StartInfo.RedirectStandardOutput = true;
-                        process.OutputDataReceived += new DataReceivedEventHandler(SortOutputHandler);
+                        process.OutputDataReceived += new DataReceivedEventHandler(AcmeOutputHandler);
                         string certFile = path + "\\" + domain + AcmeManager.rootDomain + ".cer";
                         if (File.Exists(certFile))
                             File.Delete(certFile);
@@ -214,8 +214,8 @@ namespace ArkServerConfig
                         Thread.Sleep(sleep);
 
                         string outPutStr;
-                        lock (sortOutput)
-                            outPutStr = sortOutput.ToString();
+                        lock (acmeOutput)
+                            outPutStr = acmeOutput.ToString();
                         bgwACME.ReportProgress(50, "Received from leet's encrypt: " + outPutStr);
                         bgwACME.ReportProgress(60, "Copy file");
                         // Process:  $modifier$ production: Copy C:\Users\user\AppData\Local\Temp\cs16_w9agj16_.dll to C:\Program Files\IIS Express\.well-known\acme-challenge\75lugJDPNLav1CPI
@@ -268,8 +268,8 @@ namespace ArkServerConfig
                         bgwACME.ReportProgress(60, "Waiting for let's encrypt to validate port 80...");
                         Thread.Sleep(sleep);
                         string ok;
-                        lock (sortOutput)
-                            ok = sortOutput.ToString();
+                        lock (acmeOutput)
+                            ok = acmeOutput.ToString();
                         bgwACME.ReportProgress(100, "Done: " + ok);
                         sw.Close();
 
@@ -303,13 +303,13 @@ namespace ArkServerConfig
             return string.IsNullOrEmpty(value) || value.IndexOfAny(new char[] { ' ', '\t', '\r', '\n', '"', '\'' }) < 0;
         }
 
-        private static void SortOutputHandler(object sendingProcess,
+        private static void AcmeOutputHandler(object sendingProcess,
                                                         DataReceivedEventArgs outLine)
         {
             // Collect the process output.
             if (!String.IsNullOrEmpty(outLine.Data))
-                lock (sortOutput)
-                    sortOutput.Append(Environment.NewLine + outLine.Data);
+                lock (acmeOutput)
+                    acmeOutput.Append(Environment.NewLine + outLine.Data);
 
         }
 
@@ -408,7 +408,7 @@ namespace ArkServerConfig
 
         }
 
-        internal static string GetCertBindThunb(int port)
+        internal static string GetCertBindThumb(int port)
         {
             string cmd = "http show sslcert 0.0.0.0:" + port;
             ProcessStartInfo pi = new ProcessStartInfo("netsh", cmd) { UseShellExecute = false, WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true, RedirectStandardOutput = true };
@@ -463,7 +463,7 @@ namespace ArkServerConfig
                     string thumb = cert.GetCertHashString();
 
                     // The binding covers all addresses on the port and uses the same application
-                    // ID that GetCertBindThunb looks for.
+                    // ID that GetCertBindThumb looks for.
                     string cmd = "http add sslcert ipport=0.0.0.0:" + port + " certhash=" + thumb + " appid={c4970ca7-2023-4bd2-af3f-958d40419d96} ";
 
                     ProcessStartInfo pi = new ProcessStartInfo("netsh", cmd) { UseShellExecute = false, RedirectStandardOutput = true };

@@ -18,7 +18,7 @@ namespace ArkServerConfig
         /// </summary>
         private string CertName
         {
-            get { return txtDomain.Text.Trim() + AcmeManager.subDomainSubFix + AcmeManager.rootDomain; }
+            get { return txtDomain.Text.Trim() + AcmeManager.subDomainSuffix + AcmeManager.rootDomain; }
         }
 
         private int Port
@@ -84,7 +84,7 @@ namespace ArkServerConfig
 
             if (AcmeManager.HasBind(port))
             {
-                string thumb = AcmeManager.GetCertBindThunb(port);
+                string thumb = AcmeManager.GetCertBindThumb(port);
                 lblBindStatus.Text = "Port " + port + " bound to " + thumb + ", expires " + AcmeManager.GetCertificateExpiration(thumb);
             }
             else

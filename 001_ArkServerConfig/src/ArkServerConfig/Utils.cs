@@ -44,7 +44,7 @@ namespace ArkServerConfig
         internal const string APPID = "c4970ca7-2023-4bd2-af3f-958d40419d96";
         internal const string SITE_DOMAIN = ".entryhub.example";
 
-        private const string url = "http://www.entryhub.example/download/fm/version.txt";
+        private const string versionUrl = "http://www.entryhub.example/download/fm/version.txt";
 
         static readonly string folder = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string pathToExe = $"{folder}AccessFileServer.exe";
@@ -194,7 +194,7 @@ namespace ArkServerConfig
                 bitArray[i] = fillValue;
             }
         }
-        const string STORE_NAME = "CN=AccessServer";
+        const string CA_NAME = "CN=AccessServer";
         const string CERT_NAME = "CN=AccessServerCert";
         private static byte[] ConvertToByteArray(BitArray bitArray)
         {
@@ -234,12 +234,12 @@ namespace ArkServerConfig
                 AsymmetricKeyParameter CaPrivateKey = null;
                 // CaPrivateKey is filled in by GenerateCACertificate and then used to sign the
                 // server certificate.
-                X509Certificate2 CaCert = GenerateCACertificate(STORE_NAME, ref CaPrivateKey);
+                X509Certificate2 CaCert = GenerateCACertificate(CA_NAME, ref CaPrivateKey);
                 //  Add CA cert to the cert store.
                 AddCertToStore(CaCert, StoreName.Root, StoreLocation.LocalMachine);
                 /////////////2nd Step/////////// 
                 //  Create Server Certificate signed by CA
-                X509Certificate2 certificate = GenerateSelfSignedCertificate(CERT_NAME, STORE_NAME, CaPrivateKey);
+                X509Certificate2 certificate = GenerateSelfSignedCertificate(CERT_NAME, CA_NAME, CaPrivateKey);
                                                                                                                   // Add SSL cert to the cert store.
                 AddCertToStore(certificate, StoreName.My, StoreLocation.LocalMachine);
                 /////////////3rd Step/////////// 
@@ -374,10 +374,10 @@ namespace ArkServerConfig
                 hash = hash.Substring(1).Trim();
             // Binds the certificate to port 443 on every IPv4 address. The triple braces produce a
             // literal "{...}" around APPID, which netsh expects for appid.
-            string systemShutdown =
+            string cmd =
                 $"http add sslcert ipport=0.0.0.0:443 certhash={hash} appid={{{APPID}}}";
 
-            ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", systemShutdown)
+            ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", cmd)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -423,8 +423,8 @@ namespace ArkServerConfig
         }
         internal static bool HasBind()
         {
-            string systemShutdown = $"http show sslcert 0.0.0.0:443";
-            ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", systemShutdown)
+            string cmd = $"http show sslcert 0.0.0.0:443";
+            ProcessStartInfo procStartInfo = new ProcessStartInfo("netsh", cmd)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -462,7 +462,7 @@ namespace ArkServerConfig
         internal static string CheckVersion()
         {            
             string currentVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
-            string newVersion = RestApiRequest.WebRequestGET(url);
+            string newVersion = RestApiRequest.WebRequestGET(versionUrl);
 
             // Each version is split into at most four numeric parts. A missing or non-numeric part
             // counts as 0, so "3.1" reads as 3.1.0.0.
