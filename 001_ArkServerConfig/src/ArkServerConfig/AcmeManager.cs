@@ -424,7 +424,7 @@ namespace ArkServerConfig
             int iEnd = res.IndexOf("Application ID");
             // Only a binding made with this tool's application ID is reported; a binding owned by
             // another application returns an empty string.
-            if (res.IndexOf("c4970ca7-2023-4bd2-af3f-958d40419d96") > 0)
+            if (res.IndexOf(Utils.APPID) > 0)
             {
                 if (iStart > 0 && iEnd > 0)
                     res = res.Substring(iStart + start.Length, iEnd - iStart - start.Length).Replace(":", "").Trim();
@@ -464,7 +464,7 @@ namespace ArkServerConfig
 
                     // The binding covers all addresses on the port and uses the same application
                     // ID that GetCertBindThumb looks for.
-                    string cmd = "http add sslcert ipport=0.0.0.0:" + port + " certhash=" + thumb + " appid={c4970ca7-2023-4bd2-af3f-958d40419d96} ";
+                    string cmd = "http add sslcert ipport=0.0.0.0:" + port + " certhash=" + thumb + " appid={" + Utils.APPID + "} ";
 
                     ProcessStartInfo pi = new ProcessStartInfo("netsh", cmd) { UseShellExecute = false, RedirectStandardOutput = true };
                     Process netsh = Process.Start(pi);

@@ -176,7 +176,7 @@ namespace ArkServerConfig
                 // An address matches when each of its bytes, masked, equals the reserved network's
                 // byte. The loop runs over the reserved address's length, so callers pass only
                 // ranges of the same family as the address.
-                result = result && (((byte)(ipAddressBytes[i] & subnetMaskBytes[i])) == reservedIpAddressBytes[i]);
+                result = result && ((ipAddressBytes[i] & subnetMaskBytes[i]) == reservedIpAddressBytes[i]);
             }
             return result;
         }
@@ -288,8 +288,6 @@ namespace ArkServerConfig
             Org.BouncyCastle.X509.X509Certificate certificate = certificateGenerator.Generate(issuerPrivKey, random);
             //Konvert the Cert into a .NET readable format
             var x509 = new X509Certificate2(certificate.GetEncoded(), "123", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
-            PrivateKeyInfo pInfo = PrivateKeyInfoFactory.CreatePrivateKeyInfo((RsaPrivateCrtKeyParameters)subjectKeyPair.Private);
-            int count = ((Asn1Sequence)Asn1Object.FromByteArray(pInfo.PrivateKey.GetDerEncoded())).Count;
             // set the subject key
             var rsa = (RSACryptoServiceProvider)Org.BouncyCastle.Security.DotNetUtilities.ToRSA((RsaPrivateCrtKeyParameters)subjectKeyPair.Private);
             // Provider type 1 with UseMachineKeyStore keeps the key in the machine-wide store
@@ -333,12 +331,11 @@ namespace ArkServerConfig
             keyPairGenerator.Init(keyGenerationParameters);
             subjectKeyPair = keyPairGenerator.GenerateKeyPair();
             certificateGenerator.SetPublicKey(subjectKeyPair.Public);
-            AsymmetricCipherKeyPair keys = subjectKeyPair;
-            Org.BouncyCastle.X509.X509Certificate certificate = certificateGenerator.Generate(keys.Private, random);
+            Org.BouncyCastle.X509.X509Certificate certificate = certificateGenerator.Generate(subjectKeyPair.Private, random);
             var x509 = new X509Certificate2(certificate.GetEncoded());
             // The CA private key is handed back to the caller, which needs it to sign the server
             // certificate.
-            CaPrivateKey = keys.Private;
+            CaPrivateKey = subjectKeyPair.Private;
 
                                                              // set the subject key
             var rsa = (RSACryptoServiceProvider)Org.BouncyCastle.Security.DotNetUtilities.ToRSA((RsaPrivateCrtKeyParameters)subjectKeyPair.Private);
@@ -386,7 +383,7 @@ namespace ArkServerConfig
             // read only after the process exits.
             Process proc = Process.Start(procStartInfo);
             proc.WaitForExit();
-            string result = proc.StandardOutput.ReadToEnd();
+            proc.StandardOutput.ReadToEnd();
         }
         internal static X509Certificate2 GetCert()
         {
