@@ -64,9 +64,9 @@ namespace ArkUpdater
                         proc.Kill();
                 }
             }
-            catch (Exception wx)
+            catch (Exception ex)
             {
-                Console.WriteLine(wx.ToString());
+                Console.WriteLine(ex.ToString());
             }
         }
 
@@ -151,9 +151,9 @@ namespace ArkUpdater
                     process.Kill();
                 }
             }
-            catch (Exception wx)
+            catch (Exception ex)
             {
-                Log(wx.ToString());
+                Log(ex.ToString());
             }
         }
 

@@ -80,14 +80,14 @@ namespace ArkServerConfig
                 request.ContentType = contentType;
                 // Disposing the writer closes the request stream, which must happen before
                 // GetResponse.
-                using (var _stream = new StreamWriter(request.GetRequestStream()))
-                    _stream.Write(postData);
+                using (var streamWriter = new StreamWriter(request.GetRequestStream()))
+                    streamWriter.Write(postData);
             }
             
             string responseString = string.Empty;
             var response = request.GetResponse();
-            using (var _stream = new StreamReader(response.GetResponseStream()))
-                responseString = _stream.ReadToEnd();
+            using (var streamReader = new StreamReader(response.GetResponseStream()))
+                responseString = streamReader.ReadToEnd();
 
             // Some create calls answer with an empty body and a Location header pointing at the
             // new resource.
